@@ -80,6 +80,7 @@ namespace UnityEngine
                 return;
             Engine.objects.Remove(obj);
             Engine.coroutines.RemoveAll(c => c.owner.gameObject == obj);
+            Engine.started.ExceptWith(obj.components.OfType<MonoBehaviour>());
         }
     }
 
@@ -90,7 +91,7 @@ namespace UnityEngine
     {
         public static readonly List<GameObject> objects = new List<GameObject>();
         public static readonly List<(MonoBehaviour owner, IEnumerator routine)> coroutines = new List<(MonoBehaviour, IEnumerator)>();
-        static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
+        internal static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
 
         /// <summary>
         /// Gives each live behaviour Start once, then Update, then moves each coroutine that was
