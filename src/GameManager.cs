@@ -338,6 +338,8 @@ public class GameManager : MonoBehaviour
         }
         //Revoke score
         score = revoke.score;
+        // The restored board had a move, so running out of moves again ends the game again.
+        gameOver = false;
         for(int r=0;r<size;r++)
         {
             for(int c=0;c<size;c++)
@@ -367,7 +369,7 @@ public class GameManager : MonoBehaviour
         UIManager.instance.GameOver();
         // Clearing the save makes the next Start begin a new game.
         PlayerPrefs.SetString("Last", string.Empty);
-        // Set so the game-over screen is shown only once.
+        // Set so the game-over screen is shown only once, until Revoke clears it.
         gameOver = true;
     }
 
