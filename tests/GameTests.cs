@@ -196,7 +196,7 @@ public class GameTests
     }
 
     [Fact]
-    public void GameOverIsShownOnlyOnce()
+    public void GameOverIsShownAgainWhenTheMovesRunOutAfterAnUndo()
     {
         Open(Saved(0, lastMoveLeft));
         Program.Run("drag -100 0");
@@ -204,6 +204,7 @@ public class GameTests
         Program.Drag(-100, 0);
         Engine.Frame();
         Assert.Equal(3, Board()[0]);
-        Assert.Equal(1f, UIManager.instance.gameOverPanel.alpha);
+        Assert.True(UIManager.instance.gameOverPanel.alpha < 1f);
+        Assert.Equal("", PlayerPrefs.GetString("Last", "x"));
     }
 }
