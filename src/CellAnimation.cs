@@ -15,9 +15,15 @@ public class CellAnimation : MonoBehaviour
     {
     }
 
+    System.Collections.IEnumerator moving;
+
     public void MoveTo(Vector3 pos)
     {
-        StartCoroutine(MoveToCoroutine(pos));
+        // A slide still running would pull the tile back to its old cell, so it stops first.
+        if (moving != null)
+            StopCoroutine(moving);
+        moving = MoveToCoroutine(pos);
+        StartCoroutine(moving);
     }
 
     System.Collections.IEnumerator MoveToCoroutine(Vector3 pos)

@@ -64,6 +64,11 @@ namespace UnityEngine
                 Engine.coroutines.Add((this, routine));
         }
 
+        public void StopCoroutine(IEnumerator routine)
+        {
+            Engine.coroutines.RemoveAll(c => c.routine == routine);
+        }
+
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
             var copy = new GameObject();

@@ -161,6 +161,23 @@ public class GameTests
     }
 
     [Fact]
+    public void ATileMovedAgainBeforeItLandsStopsOnItsNewCell()
+    {
+        // The 8 slides down to cell 12; one frame later, while it still slides, the 2s beside it
+        // merge on a move right and it goes on to cell 13. Each move leaves one cell for the new tile.
+        Open(Saved(0, 5, 6, 7, 8, 6, 7, 8, 9, 3, 8, 9, 10, 0, 1, 1, 4));
+        Input.keyDown = KeyCode.Joystick1Button10;
+        Engine.Frame();
+        Input.keyDown = KeyCode.Joystick1Button9;
+        for (int frame = 0; frame < 60; frame++)
+        {
+            Engine.Frame();
+        }
+        Assert.Equal(3, Board()[13]);
+        Assert.Equal(Cell(3, 1), Engine.objects.Single(o => o.GetComponent<SpriteRenderer>()?.sprite?.name == "8").transform.position);
+    }
+
+    [Fact]
     public void FourEqualTilesMergeIntoTwo()
     {
         Open(Saved(0, 1, 1, 1, 1));
