@@ -44,19 +44,19 @@ public class GameManager : MonoBehaviour
         }
         else
         {
-            //Parset data
-            ParsetData(str);
+            //Parse data
+            ParseData(str);
         }
     }
 
-    private void ParsetData(string str)
+    private void ParseData(string str)
     {
-        //Parset score
+        //Parse score
         string[] tmp = str.Split(' ');
         // Expects the format written by SaveGame: the score, then size*size powers. The trailing
         // space there leaves an empty last token, which is never read.
         score = int.Parse(tmp[0]);
-        //Parset cell
+        //Parse cell
         int index = 1;
         // A foreach over a 2D array visits it row by row, the same order SaveGame writes. This
         // keeps each saved value on its own cell.
