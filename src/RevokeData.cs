@@ -4,7 +4,7 @@ public class RevokeData
 {
     public int[,] grids;
     public int score;
-    private bool start;
+    private bool hasSnapshot;
     GameManager manager;
 
     public RevokeData()
@@ -16,11 +16,11 @@ public class RevokeData
     /// <summary>
     /// False until the first Save, so a revoke can tell whether any snapshot exists.
     /// </summary>
-    public bool saved => start;
+    public bool saved => hasSnapshot;
 
     public void Save()
     {
-        start = true;
+        hasSnapshot = true;
         score = manager.score;
 
         for (int y = 0; y < manager.size; ++y)
